@@ -4,15 +4,10 @@ using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using DraririxKernel;
-using DraririxKernel.Csv.Serialization;
-using DraririxKernel.Data.Linq.Expressions;
 using DraririxKernel.Dataspace;
 using DraririxKernel.Date;
 using DraririxKernel.Extensions;
 using DraririxKernel.Globalization;
-using DraririxKernel.IO;
-using DraririxKernel.Messaging;
-using DraririxKernel.Web;
 using Now.Entities;
 using Now.Entities.Measure;
 

@@ -1,7 +1,7 @@
-using DraririxKernel.DataMapper.Memory;
 using DraririxKernel.Dataspace;
 using DraririxKernel.Repositories;
 using Now.Entities.Measure;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -52,6 +52,43 @@ namespace Now.Repositories.CSV {
                     result.LastYear = dataSource.LastYearTime.GroupJoin( dataSource.LastYear.Where( f => f.Group == value ), f => f.Key, s => s.Date.Key, ( f, res ) => new { time = f, summary = res } ).SelectMany( a => a.summary, ( a, r ) => new { time = a, result = r } ).OrderBy( a => a.result.Date.Key ).Select( a => a.result );
                     break;
 
+                case MeasureSummaryGrouppingTypes.Region:
+                    result.Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current.Where( f => f.Region == value ) );
+                    result.Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget.Where( f => f.Region == value ) );
+                    result.LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear.Where( f => f.Region == value ) );
+                    break;
+
+                case MeasureSummaryGrouppingTypes.Site:
+                    result.Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current.Where( f => f.Site == value ) );
+                    result.Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget.Where( f => f.Site == value ) );
+                    result.LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear.Where( f => f.Site == value ) );
+                    break;
+
+                case MeasureSummaryGrouppingTypes.StockLocation:
+                    result.Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current.Where( f => f.StockLocation == value ) );
+                    result.Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget.Where( f => f.StockLocation == value ) );
+                    result.LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear.Where( f => f.StockLocation == value ) );
+                    break;
+
+                case MeasureSummaryGrouppingTypes.StockType:
+                    result.Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current.Where( f => f.StockType == value ) );
+                    result.Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget.Where( f => f.StockType == value ) );
+                    result.LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear.Where( f => f.StockType == value ) );
+                    break;
+
+                case MeasureSummaryGrouppingTypes.Team:
+                    result.Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current.Where( f => f.Team == value ) );
+                    result.Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget.Where( f => f.Team == value ) );
+                    result.LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear.Where( f => f.Team == value ) );
+                    break;
+
+                case MeasureSummaryGrouppingTypes.TeamCountry:
+                    result.Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current.Where( f => f.TeamCountry == value ) );
+                    result.Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget.Where( f => f.TeamCountry == value ) );
+                    result.LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear.Where( f => f.TeamCountry == value ) );
+                    break;
+
+                case MeasureSummaryGrouppingTypes.Global:
                 case MeasureSummaryGrouppingTypes.None:
                     result.Current = dataSource.Current.OrderBy( a => a.Date.Key );
                     result.Budget = dataSource.Budget.OrderBy( a => a.Date.Key );
@@ -60,6 +97,13 @@ namespace Now.Repositories.CSV {
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Rows in the order of the time slots, with an empty row for a slot that has none
+        /// </summary>
+        private static IEnumerable<ISummaryData> InTimeSlots( TimeData[] times, IEnumerable<ISummaryData> rows ) {
+            return times.GroupJoin( rows, f => f.Key, s => s.Date.Key, ( f, res ) => res.DefaultIfEmpty( new CsvSummaryData { Date = f } ) ).SelectMany( a => a );
         }
     }
 }

@@ -4,9 +4,7 @@ using System.Linq;
 using DraririxKernel;
 using DraririxKernel.Dataspace;
 using DraririxKernel.Extensions;
-using DraririxKernel.Localisation;
 using Now.Entities.Measure;
-using Now.Utilities;
 
 namespace Now.Repositories.CSV
 {
@@ -78,6 +76,7 @@ namespace Now.Repositories.CSV
     public class CsvSummaryData : ISummaryData
     {
         public TimeData Date { get; set; }
+        public string Group { get; set; }
         public string Site { get; set; }
         public string Region { get; set; }
         public string StockLocation { get; set; }

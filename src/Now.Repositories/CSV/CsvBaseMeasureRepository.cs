@@ -330,11 +330,11 @@ namespace Now.Repositories.CSV
                     return ImportedCurrent.Select(p => p.Site).Distinct();
                 case MeasureSummaryGrouppingTypes.StockLocation:
                     return ImportedCurrent.Select(p => p.StockLocation).Distinct();
-                case MeasureSummaryGrouppingTypes.BusinessUnit:
+                case MeasureSummaryGrouppingTypes.Team:
                     return ImportedCurrent.Select(p => p.Team).Distinct();
                 case MeasureSummaryGrouppingTypes.StockType:
                     return ImportedCurrent.Select(p => p.StockType).Distinct();
-                case MeasureSummaryGrouppingTypes.BusinessUnitCountry:
+                case MeasureSummaryGrouppingTypes.TeamCountry:
                     return ImportedCurrent.Select(p => p.TeamCountry).Distinct();
                 default:
                     throw new ArgumentOutOfRangeException("groupType");

@@ -4,9 +4,9 @@ namespace Now.Repositories.DC
     using System.Collections.Generic;
     using System.Linq;
 
-    using CaldeDor;
-    using CaldeDor.Dataspace;
-    using CaldeDor.Repositories;
+    using DraririxKernel;
+    using DraririxKernel.Dataspace;
+    using DraririxKernel.Repositories;
     using GaldaFen.Recommendation.ServiceClient;
     using GaldaFen.Recommendation.ServiceClient.Extensions;
     using GaldaFen.DataCollector.Extensions;

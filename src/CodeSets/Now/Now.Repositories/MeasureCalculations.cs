@@ -887,17 +887,17 @@ namespace Now.Repositories
                     budget = (decimal)GetSummaryNetMarginPercentage(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryNetMarginPercentage(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.Orders:
+                case MeasureDataFilters.AvgOrderValue:
                     current = (decimal)GetSummaryAvgOrders(dataSource.Current).First();
                     budget = (decimal)GetSummaryAvgOrders(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryAvgOrders(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.AvgPerBuyer:
+                case MeasureDataFilters.AvgPerBuyers:
                     current = (decimal)GetSummaryAvgPerBuyer(dataSource.Current).First();
                     budget = (decimal)GetSummaryAvgPerBuyer(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryAvgPerBuyer(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.TotalCogs:
+                case MeasureDataFilters.Cogs:
                     current = (decimal)GetSummaryCogs(dataSource.Current).First();
                     budget = (decimal)GetSummaryCogs(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryCogs(dataSource.LastYear).First();
@@ -912,37 +912,37 @@ namespace Now.Repositories
                     budget = (decimal)GetSummaryDeliveryCogs(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryDeliveryCogs(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.AvgInvoice:
+                case MeasureDataFilters.AvgPerInvoice:
                     current = (decimal)GetSummaryAvgInvoice(dataSource.Current).First();
                     budget = (decimal)GetSummaryAvgInvoice(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryAvgInvoice(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.DeliveryAvgInvoice:
+                case MeasureDataFilters.DeliveryAvgPerInvoice:
                     current = (decimal)GetSummaryDeliveryAvgInvoice(dataSource.Current).First();
                     budget = (decimal)GetSummaryDeliveryAvgInvoice(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryDeliveryAvgInvoice(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.DeliveryAvgOrder:
+                case MeasureDataFilters.DeliveryAvgOrderValue:
                     current = (decimal)GetSummaryDeliveryAvgOrders(dataSource.Current).First();
                     budget = (decimal)GetSummaryDeliveryAvgOrders(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryDeliveryAvgOrders(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.DeliveryAvgPerBuyer:
+                case MeasureDataFilters.DeliveryAvgPerBuyers:
                     current = (decimal)GetSummaryDeliveryAvgPerBuyer(dataSource.Current).First();
                     budget = (decimal)GetSummaryDeliveryAvgPerBuyer(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryDeliveryAvgPerBuyer(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.ItemsAvgInvoice:
+                case MeasureDataFilters.ItemsAvgPerInvoice:
                     current = (decimal)GetSummaryItemsAvgInvoice(dataSource.Current).First();
                     budget = (decimal)GetSummaryItemsAvgInvoice(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryItemsAvgInvoice(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.ItemsAvgOrder:
+                case MeasureDataFilters.ItemsAvgOrderValue:
                     current = (decimal)GetSummaryItemsAvgOrders(dataSource.Current).First();
                     budget = (decimal)GetSummaryItemsAvgOrders(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryItemsAvgOrders(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.ItemsAvgPerBuyer:
+                case MeasureDataFilters.ItemsAvgPerBuyers:
                     current = (decimal)GetSummaryItemsAvgPerBuyer(dataSource.Current).First();
                     budget = (decimal)GetSummaryItemsAvgPerBuyer(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryItemsAvgPerBuyer(dataSource.LastYear).First();
@@ -982,12 +982,12 @@ namespace Now.Repositories
                     budget = (decimal)GetSummaryBuyers(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryBuyers(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.OrderCount:
+                case MeasureDataFilters.Orders:
                     current = (decimal)GetSummaryOrders(dataSource.Current).First();
                     budget = (decimal)GetSummaryOrders(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryOrders(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.InvoiceCount:
+                case MeasureDataFilters.Invoices:
                     current = (decimal)GetSummaryInvoices(dataSource.Current).First();
                     budget = (decimal)GetSummaryInvoices(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryInvoices(dataSource.LastYear).First();
@@ -1072,17 +1072,17 @@ namespace Now.Repositories
                     budget = (decimal)GetSummaryNetMarginPercentage(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryNetMarginPercentage(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.Orders:
+                case MeasureDataFilters.AvgOrderValue:
                     current = (decimal)GetSummaryAvgOrders(dataSource.Current).First();
                     budget = (decimal)GetSummaryAvgOrders(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryAvgOrders(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.AvgPerBuyer:
+                case MeasureDataFilters.AvgPerBuyers:
                     current = (decimal)GetSummaryAvgPerBuyer(dataSource.Current).First();
                     budget = (decimal)GetSummaryAvgPerBuyer(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryAvgPerBuyer(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.TotalCogs:
+                case MeasureDataFilters.Cogs:
                     current = (decimal)GetSummaryCogs(dataSource.Current).First();
                     budget = (decimal)GetSummaryCogs(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryCogs(dataSource.LastYear).First();
@@ -1097,37 +1097,37 @@ namespace Now.Repositories
                     budget = (decimal)GetSummaryDeliveryCogs(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryDeliveryCogs(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.AvgInvoice:
+                case MeasureDataFilters.AvgPerInvoice:
                     current = (decimal)GetSummaryAvgInvoice(dataSource.Current).First();
                     budget = (decimal)GetSummaryAvgInvoice(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryAvgInvoice(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.DeliveryAvgInvoice:
+                case MeasureDataFilters.DeliveryAvgPerInvoice:
                     current = (decimal)GetSummaryDeliveryAvgInvoice(dataSource.Current).First();
                     budget = (decimal)GetSummaryDeliveryAvgInvoice(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryDeliveryAvgInvoice(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.DeliveryAvgOrder:
+                case MeasureDataFilters.DeliveryAvgOrderValue:
                     current = (decimal)GetSummaryDeliveryAvgOrders(dataSource.Current).First();
                     budget = (decimal)GetSummaryDeliveryAvgOrders(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryDeliveryAvgOrders(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.DeliveryAvgPerBuyer:
+                case MeasureDataFilters.DeliveryAvgPerBuyers:
                     current = (decimal)GetSummaryDeliveryAvgPerBuyer(dataSource.Current).First();
                     budget = (decimal)GetSummaryDeliveryAvgPerBuyer(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryDeliveryAvgPerBuyer(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.ItemsAvgInvoice:
+                case MeasureDataFilters.ItemsAvgPerInvoice:
                     current = (decimal)GetSummaryItemsAvgInvoice(dataSource.Current).First();
                     budget = (decimal)GetSummaryItemsAvgInvoice(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryItemsAvgInvoice(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.ItemsAvgOrder:
+                case MeasureDataFilters.ItemsAvgOrderValue:
                     current = (decimal)GetSummaryItemsAvgOrders(dataSource.Current).First();
                     budget = (decimal)GetSummaryItemsAvgOrders(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryItemsAvgOrders(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.ItemsAvgPerBuyer:
+                case MeasureDataFilters.ItemsAvgPerBuyers:
                     current = (decimal)GetSummaryItemsAvgPerBuyer(dataSource.Current).First();
                     budget = (decimal)GetSummaryItemsAvgPerBuyer(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryItemsAvgPerBuyer(dataSource.LastYear).First();
@@ -1167,12 +1167,12 @@ namespace Now.Repositories
                     budget = (decimal)GetSummaryBuyers(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryBuyers(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.OrderCount:
+                case MeasureDataFilters.Orders:
                     current = (decimal)GetSummaryOrders(dataSource.Current).First();
                     budget = (decimal)GetSummaryOrders(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryOrders(dataSource.LastYear).First();
                     break;
-                case MeasureDataFilters.InvoiceCount:
+                case MeasureDataFilters.Invoices:
                     current = (decimal)GetSummaryInvoices(dataSource.Current).First();
                     budget = (decimal)GetSummaryInvoices(dataSource.Budget).First();
                     lastYear = (decimal)GetSummaryInvoices(dataSource.LastYear).First();

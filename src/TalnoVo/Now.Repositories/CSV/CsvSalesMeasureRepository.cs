@@ -5,7 +5,7 @@ using Now.Entities.Measure;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using ApacKernel.Extensions;
+using DraririxKernel.Extensions;
 
 #endregion
 
@@ -128,18 +128,18 @@ namespace Now.Repositories.CSV
 
                         break;
 
-                    case MeasureSummaryGrouppingTypes.Department:
+                    case MeasureSummaryGrouppingTypes.TeamCountry:
 
                         typedSource.Current = from t in dataSource.Current
-                                              where t.Department.IsIgnoreCaseEqual(filter)
+                                              where t.TeamCountry.IsIgnoreCaseEqual(filter)
                                               select t;
 
                         typedSource.LastYear = from t in dataSource.LastYear
-                                               where t.Department.IsIgnoreCaseEqual(filter)
+                                               where t.TeamCountry.IsIgnoreCaseEqual(filter)
                                                select t;
 
                         typedSource.Budget = from t in dataSource.Budget
-                                             where t.Department.IsIgnoreCaseEqual(filter)
+                                             where t.TeamCountry.IsIgnoreCaseEqual(filter)
                                              select t;
 
                         break;
@@ -299,18 +299,18 @@ namespace Now.Repositories.CSV
 
                         break;
 
-                    case MeasureSummaryGrouppingTypes.Department:
+                    case MeasureSummaryGrouppingTypes.TeamCountry:
 
                         typedSource.Current = from t in dataSource.Current
-                                              where t.Department.IsIgnoreCaseEqual(filter)
+                                              where t.TeamCountry.IsIgnoreCaseEqual(filter)
                                               select t;
 
                         typedSource.LastYear = from t in dataSource.LastYear
-                                               where t.Department.IsIgnoreCaseEqual(filter)
+                                               where t.TeamCountry.IsIgnoreCaseEqual(filter)
                                                select t;
 
                         typedSource.Budget = from t in dataSource.Budget
-                                             where t.Department.IsIgnoreCaseEqual(filter)
+                                             where t.TeamCountry.IsIgnoreCaseEqual(filter)
                                              select t;
 
                         break;
