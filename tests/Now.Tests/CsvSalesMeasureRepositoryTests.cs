@@ -119,6 +119,19 @@ namespace Now.Tests
         }
 
         [Fact]
+        public void DailyDataSourceHasTwelveDaysAroundTheDate()
+        {
+            var tuesday = _files.Monday.AddDays(1);
+
+            var source = _repository.GetDataSource(MeasureSummaryPeriods.Daily, tuesday, new MeasureObjectFilter());
+
+            var days = source.CurrentTime.Select(t => new DateTime(t.Year, t.Month, t.Day)).ToList();
+            Assert.Equal(Enumerable.Range(0, 12).Select(i => days[0].AddDays(i)), days);
+            Assert.Contains(tuesday, days);
+            Assert.Equal(300m, source.Current.Where(s => s.Date.Key == tuesday.ToString("yyyy-MM-dd")).Sum(s => s.Total.Revenue));
+        }
+
+        [Fact]
         public void ObjectFilterNarrowsTheDataSource()
         {
             var source = _repository.GetDataSource(MeasureSummaryPeriods.Monthly, September15, new MeasureObjectFilter { Site = "Berlin" });

@@ -1,6 +1,7 @@
 using DraririxKernel.Dataspace;
 using DraririxKernel.Repositories;
 using Now.Entities.Measure;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -53,39 +54,27 @@ namespace Now.Repositories.CSV {
                     break;
 
                 case MeasureSummaryGrouppingTypes.Region:
-                    result.Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current.Where( f => f.Region == value ) );
-                    result.Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget.Where( f => f.Region == value ) );
-                    result.LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear.Where( f => f.Region == value ) );
+                    result = ForLabel( dataSource, f => f.Region == value );
                     break;
 
                 case MeasureSummaryGrouppingTypes.Site:
-                    result.Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current.Where( f => f.Site == value ) );
-                    result.Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget.Where( f => f.Site == value ) );
-                    result.LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear.Where( f => f.Site == value ) );
+                    result = ForLabel( dataSource, f => f.Site == value );
                     break;
 
                 case MeasureSummaryGrouppingTypes.StockLocation:
-                    result.Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current.Where( f => f.StockLocation == value ) );
-                    result.Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget.Where( f => f.StockLocation == value ) );
-                    result.LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear.Where( f => f.StockLocation == value ) );
+                    result = ForLabel( dataSource, f => f.StockLocation == value );
                     break;
 
                 case MeasureSummaryGrouppingTypes.StockType:
-                    result.Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current.Where( f => f.StockType == value ) );
-                    result.Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget.Where( f => f.StockType == value ) );
-                    result.LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear.Where( f => f.StockType == value ) );
+                    result = ForLabel( dataSource, f => f.StockType == value );
                     break;
 
                 case MeasureSummaryGrouppingTypes.Team:
-                    result.Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current.Where( f => f.Team == value ) );
-                    result.Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget.Where( f => f.Team == value ) );
-                    result.LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear.Where( f => f.Team == value ) );
+                    result = ForLabel( dataSource, f => f.Team == value );
                     break;
 
                 case MeasureSummaryGrouppingTypes.TeamCountry:
-                    result.Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current.Where( f => f.TeamCountry == value ) );
-                    result.Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget.Where( f => f.TeamCountry == value ) );
-                    result.LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear.Where( f => f.TeamCountry == value ) );
+                    result = ForLabel( dataSource, f => f.TeamCountry == value );
                     break;
 
                 case MeasureSummaryGrouppingTypes.Global:
@@ -100,10 +89,17 @@ namespace Now.Repositories.CSV {
         }
 
         /// <summary>
-        /// Rows in the order of the time slots, with an empty row for a slot that has none
+        /// The rows of one label in the order of the time slots, with an empty row for a slot that has none
         /// </summary>
-        private static IEnumerable<ISummaryData> InTimeSlots( TimeData[] times, IEnumerable<ISummaryData> rows ) {
-            return times.GroupJoin( rows, f => f.Key, s => s.Date.Key, ( f, res ) => res.DefaultIfEmpty( new CsvSummaryData { Date = f } ) ).SelectMany( a => a );
+        private static MeasureDataSource ForLabel( MeasureDataSource dataSource, Func<ISummaryData, bool> isLabel ) {
+            IEnumerable<ISummaryData> InTimeSlots( TimeData[] times, IEnumerable<ISummaryData> rows ) =>
+                times.GroupJoin( rows.Where( isLabel ), f => f.Key, s => s.Date.Key, ( f, res ) => res.DefaultIfEmpty( new CsvSummaryData { Date = f } ) ).SelectMany( a => a );
+
+            return new MeasureDataSource {
+                Current = InTimeSlots( dataSource.CurrentTime, dataSource.Current ),
+                Budget = InTimeSlots( dataSource.BudgetTime, dataSource.Budget ),
+                LastYear = InTimeSlots( dataSource.LastYearTime, dataSource.LastYear )
+            };
         }
     }
 }
