@@ -66,7 +66,7 @@ namespace GaldaFen.DataCollector.Extensions
 {
     public static class DataCollectorDataPointExtensions
     {
-        public static DateTime AsOfDate(this DataPoint dp) => Convert.ToDateTime(dp["AsOfDate"], CultureInfo.InvariantCulture);
+        public static DateTime AsOfDate(this DataPoint dp) => DateTime.Parse((string)dp["AsOfDate"], CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
 
         public static string ProductName(this DataPoint dp) => (string)dp["ProductName"];
 

@@ -226,7 +226,7 @@ namespace Now.Tests
         }
 
         [Fact]
-        public void FlashPerRegionHasARowPerRegionForTheFirstMeasure()
+        public void FlashPerDimensionHasARowPerLabelForTheFirstMeasure()
         {
             var flash = _repository.GetFlash(MeasureSummaryGrouppingTypes.Region, new[] { MeasureDataFilters.Revenue, MeasureDataFilters.Orders },
                 "Sales", _files.Week, 2026, new MeasureObjectFilter());
@@ -237,6 +237,13 @@ namespace Now.Tests
             Assert.Equal(new[] { 50m, 0m, 50m, 0m, 0m }, Values(flash.Nodes[0].Data[1]));
             Assert.Equal(new[] { 300m, 250m, 50m, 20m, 100m }, Values(flash.Nodes[1].Data[0]));
             Assert.Equal(new[] { 90m, 0m, 90m, 0m, 0m }, Values(flash.Nodes[1].Data[1]));
+
+            var perTeamCountry = _repository.GetFlash(MeasureSummaryGrouppingTypes.TeamCountry, new[] { MeasureDataFilters.Orders },
+                "Sales", _files.Week, 2026, new MeasureObjectFilter());
+
+            Assert.Equal(new[] { "NL", "DE" }, perTeamCountry.Labels);
+            Assert.Equal(new[] { 3m, 1m }, perTeamCountry.Nodes[0].Data.Select(row => (decimal)row[0]));
+            Assert.Equal(new[] { 3m, 3m }, perTeamCountry.Nodes[1].Data.Select(row => (decimal)row[0]));
         }
 
         [Fact]
