@@ -13,7 +13,7 @@ namespace GaldaFen.Recommendation.ServiceClient
 {
     public class RecommendationServiceClient
     {
-        public const string FolderSetting = "NOW_RECOMMENDATION_DIR";
+        private const string FolderSetting = "NOW_RECOMMENDATION_DIR";
 
         private static DataPoint[] Read(string fileName)
         {

@@ -72,7 +72,7 @@ CREATE VIEW sys.databases AS
 
 -- Orders with their consignment's dispatch and whether that consignment holds more than one order
 CREATE VIEW dispatched_orders AS
-    SELECT o.*, c.location_code, c.dispatched_at, c.saving,
+    SELECT o.*, c.location_code, c.dispatched_at,
            count(*) OVER (PARTITION BY o.consignment_id) > 1 AS consolidated
     FROM orders o JOIN consignments c ON c.consignment_id = o.consignment_id
     WHERE c.dispatched_at IS NOT NULL;
