@@ -19,4 +19,5 @@ psql -q -h 127.0.0.1 -p "$port" -U postgres -c "CREATE DATABASE now" >/dev/null
 psql -q -h 127.0.0.1 -p "$port" -U postgres -d now -v ON_ERROR_STOP=1 -f src/Database/now.sql >/dev/null
 
 export NOW_CONNECTION_STRING="Host=127.0.0.1;Port=$port;Username=postgres;Database=now"
+dotnet build Now.slnx
 dotnet test Now.slnx "$@"

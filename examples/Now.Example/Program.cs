@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DraririxKernel.Dataspace;
@@ -30,7 +31,7 @@ foreach (var node in measures.GetSummary(source, MeasureSummaryGrouppingTypes.Re
     PrintNode(node, "  ");
 
 var flash = measures.GetFlash(MeasureSummaryGrouppingTypes.Global, new[] { MeasureDataFilters.Revenue, MeasureDataFilters.Orders, MeasureDataFilters.AvgOrderValue },
-    "Sales flash", CultureHelper.GetWeekOfYear(date), date.Year, all);
+    "Sales flash", CultureHelper.GetWeekOfYear(date), ISOWeek.GetYear(date), all);
 Console.WriteLine();
 Console.WriteLine(flash.Title);
 foreach (var node in flash.Nodes)

@@ -123,7 +123,7 @@ RETURNS TABLE (Date timestamp, "Time" int, SumValue numeric, CountValue int) LAN
     SELECT d.day, h.hour + 1,
            CASE WHEN cumulative THEN sum(coalesce(sum(o.revenue), 0)) OVER w ELSE coalesce(sum(o.revenue), 0) END,
            (CASE WHEN cumulative THEN sum(count(o.order_id)) OVER w ELSE count(o.order_id) END)::int
-    FROM generate_series("dateFrom"::date, "dateTo"::date, interval '1 day') d(day)
+    FROM generate_series("dateFrom"::date::timestamp, "dateTo"::date::timestamp, interval '1 day') d(day)
     CROSS JOIN generate_series(0, 23) h(hour)
     LEFT JOIN orders o ON o.created_at >= d.day + make_interval(hours => h.hour)
                       AND o.created_at < d.day + make_interval(hours => h.hour + 1)
@@ -168,7 +168,7 @@ $$;
 CREATE FUNCTION hourly_stat(dt int, first_hour int, amounts text)
 RETURNS TABLE ("time" int, min numeric, avg numeric, max numeric) LANGUAGE sql AS $$
     SELECT h.hour + first_hour, min(a.amount), round(avg(a.amount), 2), max(a.amount)
-    FROM generate_series(to_date(dt::text, 'YYYYMMDD') - 28, to_date(dt::text, 'YYYYMMDD') - 1, interval '1 day') d(day)
+    FROM generate_series((to_date(dt::text, 'YYYYMMDD') - 28)::timestamp, (to_date(dt::text, 'YYYYMMDD') - 1)::timestamp, interval '1 day') d(day)
     CROSS JOIN generate_series(0, 23) h(hour)
     CROSS JOIN LATERAL (
         SELECT coalesce(sum(x.amount), 0) AS amount

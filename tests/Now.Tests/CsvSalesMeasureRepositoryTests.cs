@@ -107,7 +107,7 @@ namespace Now.Tests
         [Fact]
         public void DataSourceHasTwelveMonthsOfTheFinancialYearWithSiteNames()
         {
-            var source = _repository.GetDataSource(MeasureSummaryPeriods.Monthly, September15, new MeasureObjectFilter());
+            var source = _repository.GetDataSource(MeasureSummaryPeriods.Monthly, new DateTime(2026, 7, 15), new MeasureObjectFilter());
 
             Assert.Equal(Enumerable.Range(0, 12).Select(i => new DateTime(2026, 7, 1).AddMonths(i).ToString("yyyy-MM")), source.CurrentTime.Select(t => t.Key));
             Assert.Equal("2025-07", source.LastYearTime[0].Key);

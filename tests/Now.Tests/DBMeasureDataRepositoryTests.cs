@@ -125,7 +125,8 @@ namespace Now.Tests
         public void SpeedometerSectorsSpanTheTwentyEightDaysBefore()
         {
             Insert(@"INSERT INTO orders (created_at, country, revenue, voucher_amount) VALUES
-                    ('2026-03-09 10:15', 'NL', 56, 14), ('2026-03-08 10:40', 'NL', 28, 0), ('2026-03-10 10:40', 'NL', 1000, 1000);
+                    ('2026-03-09 10:15', 'NL', 56, 14), ('2026-03-08 10:40', 'NL', 28, 0), ('2026-03-10 10:40', 'NL', 1000, 1000),
+                    ('2026-03-29 23:30', 'NL', 7, 0);
                 INSERT INTO refunds VALUES ('2026-03-07 08:00', 28), ('2026-02-09 08:00', 1000);");
             var date = new DateTime(2026, 3, 10, 15, 0, 0);
 
@@ -138,6 +139,9 @@ namespace Now.Tests
             Assert.Equal(0m, revenue[9].Max);
             Assert.Equal(new[] { 0m, 0.5m, 14m }, new[] { vouchers[10].Min, vouchers[10].Avg, vouchers[10].Max });
             Assert.Equal(new[] { 0m, 1m, 28m }, new[] { refunds[8].Min, refunds[8].Avg, refunds[8].Max });
+            // the hours stay plain after a daylight-saving switch in the session's time zone
+            var afterSwitch = new DBMeasureDataRepository(ConnectionString + ";Timezone=Europe/Amsterdam").GetRevenueSectors(new DateTime(2026, 3, 30));
+            Assert.Equal(7m, afterSwitch[23].Max);
         }
 
         [Fact]

@@ -769,7 +769,7 @@ namespace Now.Repositories
                     }
                     return output;
                 case MeasureSummaryPeriods.Monthly:
-                    var fyStart = currentDate.Month > 7 ? new DateTime(currentDate.Year, 7, 1) : new DateTime(currentDate.Year - 1, 7, 1);
+                    var fyStart = currentDate.Month >= 7 ? new DateTime(currentDate.Year, 7, 1) : new DateTime(currentDate.Year - 1, 7, 1);
                     for (int i = 0; i < output.Length; i++)
                     {
                         DateTime date = fyStart.AddMonths(i);
