@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using DraririxKernel;
@@ -206,13 +207,13 @@ namespace Now.Repositories.CSV
             var month = period.StrictFrom.Month;
             var currentWeek = CultureHelper.GetWeekOfYear(DateTime.Today);
 
-            var daysCount = week == currentWeek
+            var daysCount = week == currentWeek && year == ISOWeek.GetYear(DateTime.Today) && month == DateTime.Today.Month
                 ? DateTime.Today.Day
                 : (period.StrictTo.Month <= period.StrictFrom.Month && period.StrictTo.Year <= period.StrictFrom.Year
                     ? period.StrictTo.Day
-                    : DateTime.DaysInMonth(year, month));
+                    : DateTime.DaysInMonth(period.StrictFrom.Year, month));
 
-            var fullDayCount = DateTime.DaysInMonth(year, month);
+            var fullDayCount = DateTime.DaysInMonth(period.StrictFrom.Year, month);
 
             node = new MeasureFlashNode() { Title = CultureHelper.MonthName(period.StrictFrom) + SpecialSymbols.NBSP + "MTD" };
             node.Labels = (new List<string>() { node.Title }).Concat(flashLabels).ToArray();
@@ -220,7 +221,7 @@ namespace Now.Repositories.CSV
             switch (groupping)
             {
                 case MeasureSummaryGrouppingTypes.Global:
-                    data = GetGlobalMonthFlashData(source, filters, daysCount, month, year, FlashType.MTD);
+                    data = GetGlobalMonthFlashData(source, filters, daysCount, month, period.StrictFrom.Year, FlashType.MTD);
                     break;
                 case MeasureSummaryGrouppingTypes.Region:
                 case MeasureSummaryGrouppingTypes.Site:
@@ -228,7 +229,7 @@ namespace Now.Repositories.CSV
                 case MeasureSummaryGrouppingTypes.StockLocation:
                 case MeasureSummaryGrouppingTypes.Team:
                 case MeasureSummaryGrouppingTypes.TeamCountry:
-                    data = GetCustomMonthFlashData(source, output.Labels, filters[0], groupping, daysCount, month, year, FlashType.MTD);
+                    data = GetCustomMonthFlashData(source, output.Labels, filters[0], groupping, daysCount, month, period.StrictFrom.Year, FlashType.MTD);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("groupping");
@@ -241,7 +242,7 @@ namespace Now.Repositories.CSV
             switch (groupping)
             {
                 case MeasureSummaryGrouppingTypes.Global:
-                    data = GetGlobalMonthFlashData(source, filters, daysCount, month, year, FlashType.RR, fullDayCount);
+                    data = GetGlobalMonthFlashData(source, filters, daysCount, month, period.StrictFrom.Year, FlashType.RR, fullDayCount);
                     break;
                 case MeasureSummaryGrouppingTypes.Region:
                 case MeasureSummaryGrouppingTypes.Site:
@@ -249,7 +250,7 @@ namespace Now.Repositories.CSV
                 case MeasureSummaryGrouppingTypes.StockLocation:
                 case MeasureSummaryGrouppingTypes.Team:
                 case MeasureSummaryGrouppingTypes.TeamCountry:
-                    data = GetCustomMonthFlashData(source, output.Labels, filters[0], groupping, daysCount, month, year, FlashType.RR, fullDayCount);
+                    data = GetCustomMonthFlashData(source, output.Labels, filters[0], groupping, daysCount, month, period.StrictFrom.Year, FlashType.RR, fullDayCount);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("groupping");

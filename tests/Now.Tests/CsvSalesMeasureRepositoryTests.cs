@@ -18,9 +18,19 @@ namespace Now.Tests
 
         public readonly string Folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "now-csv-" + Guid.NewGuid().ToString("N"));
 
-        // the flash report treats the current week number apart, so the week under test is never it
+        // the flash report treats the current week apart, so the week under test never has its number
         public readonly int Week = ISOWeek.GetWeekOfYear(DateTime.Today) == 37 ? 38 : 37;
         public DateTime Monday => ISOWeek.ToDateTime(2026, Week, DayOfWeek.Monday);
+
+        // the day that the month of today's week number in 2020 counts to: the week's Sunday, or its month's end where the week runs on
+        public DateTime PastWeekEnd
+        {
+            get
+            {
+                var monday = ISOWeek.ToDateTime(2020, ISOWeek.GetWeekOfYear(DateTime.Today), DayOfWeek.Monday);
+                return monday.AddDays(6).Month == monday.Month ? monday.AddDays(6) : new DateTime(monday.Year, monday.Month, 1).AddMonths(1).AddDays(-1);
+            }
+        }
 
         public CsvFiles()
         {
@@ -34,6 +44,8 @@ namespace Now.Tests
                 Row(Monday.AddDays(1), "S1", 300, 3),
                 Row(Monday.AddDays(2), "S2", 50, 1),
                 Row(Monday.AddDays(-5), "S2", 40, 2),
+                Row(PastWeekEnd, "S1", 300, 3),
+                Row(new DateTime(2025, 12, 29), "S1", 70, 1),
             });
             File.WriteAllLines(Path("budget.csv"), new[]
             {
@@ -200,6 +212,16 @@ namespace Now.Tests
         }
 
         [Fact]
+        public void WeeklyWindowRunsOverTheTurnOfTheYear()
+        {
+            var early = _repository.GetDataSource(MeasureSummaryPeriods.Weekly, new DateTime(2026, 1, 5), new MeasureObjectFilter());
+            var late = _repository.GetDataSource(MeasureSummaryPeriods.Weekly, new DateTime(2027, 1, 1), new MeasureObjectFilter());
+
+            Assert.Equal(new[] { "2025-49", "2025-50", "2025-51", "2025-52", "2026-01", "2026-02" }, early.CurrentTime.Take(6).Select(t => t.Key));
+            Assert.Equal(new[] { "2026-52", "2026-53", "2027-01" }, late.CurrentTime.Skip(4).Take(3).Select(t => t.Key));
+        }
+
+        [Fact]
         public void GlobalFlashHasWeekMonthToDateAndRunRateRowsPerMeasure()
         {
             var flash = _repository.GetFlash(MeasureSummaryGrouppingTypes.Global, new[] { MeasureDataFilters.Revenue, MeasureDataFilters.Orders },
@@ -223,6 +245,23 @@ namespace Now.Tests
             var lastYearRunRate = Math.Round(150m / sunday * 30, 2);
             Assert.Equal(new[] { runRate, 350m, runRate - 350m, Math.Round((runRate / 350m - 1) * 100, 2), Math.Round((runRate / lastYearRunRate - 1) * 100, 2) },
                 Values(flash.Nodes[2].Data[0]));
+        }
+
+        [Fact]
+        public void FlashMonthOfAPastWeekCountsToTheWeeksEndInTheMonthsOwnYear()
+        {
+            var pastWeek = _repository.GetFlash(MeasureSummaryGrouppingTypes.Global, new[] { MeasureDataFilters.Revenue },
+                "Sales", ISOWeek.GetWeekOfYear(DateTime.Today), 2020, new MeasureObjectFilter());
+
+            var end = _files.PastWeekEnd;
+            Assert.Equal(300m, Values(pastWeek.Nodes[1].Data[0])[0]);
+            Assert.Equal(Math.Round(300m / end.Day * DateTime.DaysInMonth(end.Year, end.Month), 2), Values(pastWeek.Nodes[2].Data[0])[0]);
+
+            // week 1 of 2026 starts on Monday 29 December 2025
+            var firstWeek = _repository.GetFlash(MeasureSummaryGrouppingTypes.Global, new[] { MeasureDataFilters.Revenue },
+                "Sales", 1, 2026, new MeasureObjectFilter());
+
+            Assert.Equal(70m, Values(firstWeek.Nodes[1].Data[0])[0]);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ namespace Now.Repositories
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using DraririxKernel.Dataspace;
     using DraririxKernel.Extensions;
@@ -750,16 +751,23 @@ namespace Now.Repositories
                     return output;
                 case MeasureSummaryPeriods.Weekly:
                     int currentWeek = DraririxKernel.Globalization.CultureHelper.GetWeekOfYear(currentDate, null);
+                    int currentYear = ISOWeek.GetYear(currentDate);
                     for (int i = 0; i < output.Length; i++)
                     {
                         int weekToFind = currentWeek + (i - 5);
                         bool isLastYear = false;
+                        bool isNextYear = false;
                         if (weekToFind < 1)
                         {
-                            weekToFind = 53 - Math.Abs(weekToFind);
+                            weekToFind = ISOWeek.GetWeeksInYear(currentYear - 1) - Math.Abs(weekToFind);
                             isLastYear = true;
                         }
-                        int yearToFind = currentDate.Year - (isLastYear ? 1 : 0);
+                        else if (weekToFind > ISOWeek.GetWeeksInYear(currentYear))
+                        {
+                            weekToFind -= ISOWeek.GetWeeksInYear(currentYear);
+                            isNextYear = true;
+                        }
+                        int yearToFind = currentYear - (isLastYear ? 1 : 0) + (isNextYear ? 1 : 0);
                         output[i] = new TimeData
                         {
                             Week = weekToFind,
