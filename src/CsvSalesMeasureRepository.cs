@@ -205,15 +205,16 @@ namespace Now.Repositories.CSV
 
             var period = CultureHelper.GetWeekPeriod(year, week);
             var month = period.StrictFrom.Month;
+            var monthYear = period.StrictFrom.Year;
             var currentWeek = CultureHelper.GetWeekOfYear(DateTime.Today);
 
             var daysCount = week == currentWeek && year == ISOWeek.GetYear(DateTime.Today) && month == DateTime.Today.Month
                 ? DateTime.Today.Day
                 : (period.StrictTo.Month <= period.StrictFrom.Month && period.StrictTo.Year <= period.StrictFrom.Year
                     ? period.StrictTo.Day
-                    : DateTime.DaysInMonth(period.StrictFrom.Year, month));
+                    : DateTime.DaysInMonth(monthYear, month));
 
-            var fullDayCount = DateTime.DaysInMonth(period.StrictFrom.Year, month);
+            var fullDayCount = DateTime.DaysInMonth(monthYear, month);
 
             node = new MeasureFlashNode() { Title = CultureHelper.MonthName(period.StrictFrom) + SpecialSymbols.NBSP + "MTD" };
             node.Labels = (new List<string>() { node.Title }).Concat(flashLabels).ToArray();
@@ -221,7 +222,7 @@ namespace Now.Repositories.CSV
             switch (groupping)
             {
                 case MeasureSummaryGrouppingTypes.Global:
-                    data = GetGlobalMonthFlashData(source, filters, daysCount, month, period.StrictFrom.Year, FlashType.MTD);
+                    data = GetGlobalMonthFlashData(source, filters, daysCount, month, monthYear, FlashType.MTD);
                     break;
                 case MeasureSummaryGrouppingTypes.Region:
                 case MeasureSummaryGrouppingTypes.Site:
@@ -229,7 +230,7 @@ namespace Now.Repositories.CSV
                 case MeasureSummaryGrouppingTypes.StockLocation:
                 case MeasureSummaryGrouppingTypes.Team:
                 case MeasureSummaryGrouppingTypes.TeamCountry:
-                    data = GetCustomMonthFlashData(source, output.Labels, filters[0], groupping, daysCount, month, period.StrictFrom.Year, FlashType.MTD);
+                    data = GetCustomMonthFlashData(source, output.Labels, filters[0], groupping, daysCount, month, monthYear, FlashType.MTD);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("groupping");
@@ -242,7 +243,7 @@ namespace Now.Repositories.CSV
             switch (groupping)
             {
                 case MeasureSummaryGrouppingTypes.Global:
-                    data = GetGlobalMonthFlashData(source, filters, daysCount, month, period.StrictFrom.Year, FlashType.RR, fullDayCount);
+                    data = GetGlobalMonthFlashData(source, filters, daysCount, month, monthYear, FlashType.RR, fullDayCount);
                     break;
                 case MeasureSummaryGrouppingTypes.Region:
                 case MeasureSummaryGrouppingTypes.Site:
@@ -250,7 +251,7 @@ namespace Now.Repositories.CSV
                 case MeasureSummaryGrouppingTypes.StockLocation:
                 case MeasureSummaryGrouppingTypes.Team:
                 case MeasureSummaryGrouppingTypes.TeamCountry:
-                    data = GetCustomMonthFlashData(source, output.Labels, filters[0], groupping, daysCount, month, period.StrictFrom.Year, FlashType.RR, fullDayCount);
+                    data = GetCustomMonthFlashData(source, output.Labels, filters[0], groupping, daysCount, month, monthYear, FlashType.RR, fullDayCount);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("groupping");
