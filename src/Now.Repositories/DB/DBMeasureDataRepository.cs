@@ -37,15 +37,15 @@ namespace Now.Repositories.DB
             var result = new List<DispatchedOrdersForPeriod>(3);
             var list = DapperHelper.ExecuteProcedure<DispatchedOrdersRow>(MainConnection, "DispatchedOrdersForPeriod",
                 new { dateFrom, dateTo });
-            result.AddRange(list.Select(row => new {row, t = row.t.ToLower()}).Select(a => new {a, ip = (a.t == "now" ? InstantPeriods.Now : (a.t == "m" ? InstantPeriods.Hour : (a.t == "s" ? InstantPeriods.Minute : InstantPeriods.Unknown))) }).Select(a => new DispatchedOrdersForPeriod
+            result.AddRange(from row in list let t = row.t.ToLower() select new DispatchedOrdersForPeriod
                 {
-                    Period = a.ip,
+                    Period = t == "now" ? InstantPeriods.Now : (t == "m" ? InstantPeriods.Hour : (t == "s" ? InstantPeriods.Minute : InstantPeriods.Unknown)),
                     DispatchedOrders = new DispatchedOrders
                     {
-                        ConsolidatedOrdersCount = a.a.row.consolidatedOrdersCount,
-                        AllOrdersCount = a.a.row.allOrdersCount,
+                        ConsolidatedOrdersCount = row.consolidatedOrdersCount,
+                        AllOrdersCount = row.allOrdersCount,
                     }
-                }));
+                });
             return result;
         }
 
@@ -55,19 +55,15 @@ namespace Now.Repositories.DB
             var result = new List<DispatchedOrdersForPeriod>(3);
             var list = DapperHelper.ExecuteProcedure<DispatchedOrdersRow>(MainConnection, "DispatchedOrdersForPeriod",
                 new { dt });
-            result.AddRange(list.Select(row => new { row, t = row.t.ToLower() }).Select(a => new
+            result.AddRange(from row in list let t = row.t.ToLower() select new DispatchedOrdersForPeriod
             {
-                a,
-                ip = (a.t == "now" ? InstantPeriods.Now : (a.t == "m" ? InstantPeriods.Hour : (a.t == "s" ? InstantPeriods.Minute : InstantPeriods.Unknown)))
-            }).Select(a => new DispatchedOrdersForPeriod
-            {
-                Period = a.ip,
+                Period = t == "now" ? InstantPeriods.Now : (t == "m" ? InstantPeriods.Hour : (t == "s" ? InstantPeriods.Minute : InstantPeriods.Unknown)),
                 DispatchedOrders = new DispatchedOrders
                 {
-                    ConsolidatedOrdersCount = a.a.row.consolidatedOrdersCount,
-                    AllOrdersCount = a.a.row.allOrdersCount,
+                    ConsolidatedOrdersCount = row.consolidatedOrdersCount,
+                    AllOrdersCount = row.allOrdersCount,
                 }
-            }));
+            });
             return result;
         }
 
@@ -134,17 +130,12 @@ namespace Now.Repositories.DB
 
         #region Measure Data
 
-        private static readonly Func<Entities.CountrySummary, decimal> CountrySummaryDelegate = s => s.Revenue;
-        private static readonly Func<Entities.SaleSummary, decimal> SaleSummaryDelegate = s => s.Revenue;
-        private static readonly Func<KeyValuePair<int, decimal>, Entities.DailyPartPoint> DailyPartPointDelegate = e => new Entities.DailyPartPoint(e.Key, e.Value);
-
         public DispatchData GetDispatchData(Period period, string locationCode = null)
         {
 
-            var result = DapperHelper.ExecuteProcedure<DispatchData>(MainConnection,
+            return DapperHelper.ExecuteProcedure<DispatchData>(MainConnection,
                             GetShortLongName("DispatchFor{0}Period", period),
                             new { dateFrom = period.StrictFrom, dateTo = period.StrictTo, locationCode }).FirstOrDefault();
-            return result;
         }
 
         public RevenueNow GetRevenueNow(Period period, bool isFull)
@@ -175,16 +166,16 @@ namespace Now.Repositories.DB
             }
 
             if (!isFull) return result;
-            var st = DapperHelper.ExecuteProcedure<OrderStatistics>(MainConnection, "RevenueOnTime",
+            var orderStatistics = DapperHelper.ExecuteProcedure<OrderStatistics>(MainConnection, "RevenueOnTime",
                 new {dateFrom = period.StrictFrom, dateTo = period.StrictTo})
                 .FirstOrDefault();
-            if (null == st)
+            if (null == orderStatistics)
                 return result;
-            result.Mobile = st.origin_not_0;
-            result.Desktop = st.origin_0;
-            result.AvgOrder = st.avg_order;
-            result.OrdersCount = st.qty_orders;
-            result.ItemsCount = st.qty_items;
+            result.Mobile = orderStatistics.origin_not_0;
+            result.Desktop = orderStatistics.origin_0;
+            result.AvgOrder = orderStatistics.avg_order;
+            result.OrdersCount = orderStatistics.qty_orders;
+            result.ItemsCount = orderStatistics.qty_items;
             return result;
         }
 
@@ -234,18 +225,18 @@ namespace Now.Repositories.DB
                     NewMembers = s.users,
                 }));
             }
-            return result.OrderByDescending(CountrySummaryDelegate).ToArray();
+            return result.OrderByDescending(s => s.Revenue).ToArray();
         }
 
         public IEnumerable<Entities.SaleSummary> GetSalesStatistics(Period period)
         {
             var result = new List<Entities.SaleSummary>();
-            var countryStatistic = DapperHelper.ExecuteProcedure<SaleStatistics>(MainConnection,
+            var saleStatistic = DapperHelper.ExecuteProcedure<SaleStatistics>(MainConnection,
                 "StatisticPerSale",
                 new { dateFrom = period.StrictFrom, dateTo = period.StrictTo });
-            if (countryStatistic.IsAny())
+            if (saleStatistic.IsAny())
             {
-                result.AddRange(countryStatistic.Select(s => new Entities.SaleSummary
+                result.AddRange(saleStatistic.Select(s => new Entities.SaleSummary
                 {
                     ID = s.saleID,
                     Name = s.name,
@@ -254,7 +245,7 @@ namespace Now.Repositories.DB
                 }));
             }
 
-            return result.OrderByDescending(SaleSummaryDelegate).ToArray();
+            return result.OrderByDescending(s => s.Revenue).ToArray();
         }
 
         /// <summary>
@@ -277,7 +268,7 @@ namespace Now.Repositories.DB
                 var name = e.Value.Name;
                 var points = new List<Entities.DailyPartPoint>(25) { new Entities.DailyPartPoint(0, 0) };
 
-                points.AddRange(e.Value.Data.Select(DailyPartPointDelegate));
+                points.AddRange(e.Value.Data.Select(p => new Entities.DailyPartPoint(p.Key, p.Value)));
 
                 result.Add(new Entities.DailyPart
                 {
@@ -320,26 +311,24 @@ namespace Now.Repositories.DB
         private IEnumerable<MeasureRawData> GetRevenueData(bool accrual, string country, byte? origin)
         {
             country = country.IsNullOrTrimEmpty() ? null : country;
-            object p;
-            string p1;
+            object parameters;
+            string procedureTemplate;
             if (origin != null)
             {
-                p1 = "{0}RevenueByCountryByOrigin";
-                p = new { dateFrom = DateTime.Now.Date.AddDays(-7), dateTo = DateTime.Now.Date, country, origin };
+                procedureTemplate = "{0}RevenueByCountryByOrigin";
+                parameters = new { dateFrom = DateTime.Now.Date.AddDays(-7), dateTo = DateTime.Now.Date, country, origin };
             }
             else if (country.IsNotNullOrTrimEmpty())
             {
-                p1 = "{0}RevenueByCountry";
-                p = new { dateFrom = DateTime.Now.Date.AddDays(-7), dateTo = DateTime.Now.Date, country };
+                procedureTemplate = "{0}RevenueByCountry";
+                parameters = new { dateFrom = DateTime.Now.Date.AddDays(-7), dateTo = DateTime.Now.Date, country };
             }
             else
             {
-                p1 = "{0}Revenue";
-                p = new { dateFrom = DateTime.Now.Date.AddDays(-7), dateTo = DateTime.Now.Date };
+                procedureTemplate = "{0}Revenue";
+                parameters = new { dateFrom = DateTime.Now.Date.AddDays(-7), dateTo = DateTime.Now.Date };
             }
-            var list = DapperHelper.ExecuteProcedure<MeasureRawData>(MainConnection,p1.F(accrual ? "Cumulative" : "Split"),p  );
-
-            return list;
+            return DapperHelper.ExecuteProcedure<MeasureRawData>(MainConnection,procedureTemplate.F(accrual ? "Cumulative" : "Split"),parameters  );
         }
 
         /// <summary>
@@ -389,7 +378,7 @@ namespace Now.Repositories.DB
 
         public ReceivingData GetReceivingData(Period period, string stockType = null, string locationCode = null)
         {
-            var result = DapperHelper.ExecuteProcedure<ReceivingData>(MainConnection,
+            return DapperHelper.ExecuteProcedure<ReceivingData>(MainConnection,
                             GetShortLongName("ReceivingFor{0}Period", period),
                             new
                             {
@@ -398,12 +387,11 @@ namespace Now.Repositories.DB
                                 stockType,
                                 locationCode,
                             }).FirstOrDefault();
-            return result;
         }
 
         public PickingData GetPickingData(Period period, string locationCode = null)
         {
-            var result = DapperHelper.ExecuteProcedure<PickingData>(MainConnection,
+            return DapperHelper.ExecuteProcedure<PickingData>(MainConnection,
                             GetShortLongName("PickingFor{0}Period", period),
                             new
                             {
@@ -411,7 +399,6 @@ namespace Now.Repositories.DB
                                 dateTo = period.StrictTo,
                                 locationCode,
                             }).FirstOrDefault();
-            return result;
         }
 
         public IEnumerable<PickedUnitsInPeriod> GetPickedUnitsStatistics(string interval)
@@ -431,8 +418,7 @@ namespace Now.Repositories.DB
 
         public IEnumerable<RevenueData> GetHourRevenue(Period period)
         {
-            var result = DapperHelper.ExecuteProcedure<RevenueData>(MainConnection, "GetHourRevenue", new { dateFrom = period.StrictFrom, dateTo = period.StrictTo });
-            return result;
+            return DapperHelper.ExecuteProcedure<RevenueData>(MainConnection, "GetHourRevenue", new { dateFrom = period.StrictFrom, dateTo = period.StrictTo });
         }
 
 
