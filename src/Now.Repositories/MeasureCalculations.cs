@@ -70,10 +70,9 @@ namespace Now.Repositories
         {
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
-                    .Select(g => new {g, revenue = g.Sum(p => p.Total.Revenue)})
-                    .Select(a => new {a, buyers = a.g.Sum(p => p.Buyers)})
+                    .Select(g => new {revenue = g.Sum(p => p.Total.Revenue), buyers = g.Sum(p => p.Buyers)})
                     .Select(
-                        a => a.buyers != 0 ? decimal.Round(a.a.revenue/
+                        a => a.buyers != 0 ? decimal.Round(a.revenue/
                                                            a.buyers, 2)
                             : 0)
                     .Cast<object>()
@@ -86,11 +85,10 @@ namespace Now.Repositories
         {
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
-                    .Select(g => new {g, revenue = g.Sum(p => p.Total.Revenue)})
-                    .Select(a => new {a, invoices = a.g.Sum(p => p.Invoices)})
+                    .Select(g => new {revenue = g.Sum(p => p.Total.Revenue), invoices = g.Sum(p => p.Invoices)})
                     .Select(
                         a => a.invoices != 0 ? decimal.Round(
-                            a.a.revenue/
+                            a.revenue/
                             a.invoices, 2)
                             : 0)
                     .Cast<object>()
@@ -102,11 +100,10 @@ namespace Now.Repositories
         {
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
-                    .Select(g => new {g, revenue = g.Sum(p => p.Total.Revenue)})
-                    .Select(a => new {a, orders = a.g.Sum(p => p.Orders)})
+                    .Select(g => new {revenue = g.Sum(p => p.Total.Revenue), orders = g.Sum(p => p.Orders)})
                     .Select(
                         a => a.orders != 0 ? decimal.Round(
-                            a.a.revenue/
+                            a.revenue/
                             a.orders, 2)
                             : 0)
                     .Cast<object>()
@@ -118,20 +115,19 @@ namespace Now.Repositories
         {
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
-                    .Select(g => new {g, revenue = g.Sum(p => p.Total.Revenue)})
                     .Select(
-                        a =>
+                        g =>
                             new
                             {
-                                a,
+                                revenue = g.Sum(p => p.Total.Revenue),
                                 margin =
-                                    a.g.Sum(p => p.Total.Revenue) -
-                                    a.g.Sum(p => p.Total.Cogs) -
-                                    a.g.Sum(p => p.Refunds) -
-                                    a.g.Sum(p => p.Returns)
+                                    g.Sum(p => p.Total.Revenue) -
+                                    g.Sum(p => p.Total.Cogs) -
+                                    g.Sum(p => p.Refunds) -
+                                    g.Sum(p => p.Returns)
                             })
-                    .Select(a => a.a.revenue != 0 ? decimal.Round(a.margin/
-                                                                  a.a.revenue*
+                    .Select(a => a.revenue != 0 ? decimal.Round(a.margin/
+                                                                  a.revenue*
                                                                   100, 2)
                         : 0)
                     .Cast<object>()
@@ -143,10 +139,9 @@ namespace Now.Repositories
         {
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
-                    .Select(g => new {g, revenue = g.Sum(p => p.Delivery.Revenue)})
-                    .Select(a => new {a, buyers = a.g.Sum(p => p.Buyers)})
+                    .Select(g => new {revenue = g.Sum(p => p.Delivery.Revenue), buyers = g.Sum(p => p.Buyers)})
                     .Select(
-                        a => a.buyers != 0 ? decimal.Round(a.a.revenue/
+                        a => a.buyers != 0 ? decimal.Round(a.revenue/
                                                            a.buyers, 2)
                             : 0)
                     .Cast<object>()
@@ -158,11 +153,10 @@ namespace Now.Repositories
         {
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
-                    .Select(g => new {g, revenue = g.Sum(p => p.Delivery.Revenue)})
-                    .Select(a => new {a, invoices = a.g.Sum(p => p.Invoices)})
+                    .Select(g => new {revenue = g.Sum(p => p.Delivery.Revenue), invoices = g.Sum(p => p.Invoices)})
                     .Select(
                         a => a.invoices != 0 ? decimal.Round(
-                            a.a.revenue/
+                            a.revenue/
                             a.invoices, 2)
                             : 0)
                     .Cast<object>()
@@ -174,11 +168,10 @@ namespace Now.Repositories
         {
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
-                    .Select(g => new {g, revenue = g.Sum(p => p.Delivery.Revenue)})
-                    .Select(a => new {a, orders = a.g.Sum(p => p.Orders)})
+                    .Select(g => new {revenue = g.Sum(p => p.Delivery.Revenue), orders = g.Sum(p => p.Orders)})
                     .Select(
                         a => a.orders != 0 ? decimal.Round(
-                            a.a.revenue/
+                            a.revenue/
                             a.orders, 2)
                             : 0)
                     .Cast<object>()
@@ -190,10 +183,9 @@ namespace Now.Repositories
         {
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
-                    .Select(g => new {g, revenue = g.Sum(p => p.Items.Revenue)})
-                    .Select(a => new {a, buyers = a.g.Sum(p => p.Buyers)})
+                    .Select(g => new {revenue = g.Sum(p => p.Items.Revenue), buyers = g.Sum(p => p.Buyers)})
                     .Select(
-                        a => a.buyers != 0 ? decimal.Round(a.a.revenue/
+                        a => a.buyers != 0 ? decimal.Round(a.revenue/
                                                            a.buyers, 2)
                             : 0)
                     .Cast<object>()
@@ -205,11 +197,10 @@ namespace Now.Repositories
         {
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
-                    .Select(g => new {g, revenue = g.Sum(p => p.Items.Revenue)})
-                    .Select(a => new {a, invoices = a.g.Sum(p => p.Invoices)})
+                    .Select(g => new {revenue = g.Sum(p => p.Items.Revenue), invoices = g.Sum(p => p.Invoices)})
                     .Select(
                         a => a.invoices != 0 ? decimal.Round(
-                            a.a.revenue/
+                            a.revenue/
                             a.invoices, 2)
                             : 0)
                     .Cast<object>()
@@ -221,11 +212,10 @@ namespace Now.Repositories
         {
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
-                    .Select(g => new {g, revenue = g.Sum(p => p.Items.Revenue)})
-                    .Select(a => new {a, orders = a.g.Sum(p => p.Orders)})
+                    .Select(g => new {revenue = g.Sum(p => p.Items.Revenue), orders = g.Sum(p => p.Orders)})
                     .Select(
                         a => a.orders != 0 ? decimal.Round(
-                            a.a.revenue/
+                            a.revenue/
                             a.orders, 2)
                             : 0)
                     .Cast<object>()
@@ -281,11 +271,10 @@ namespace Now.Repositories
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
                     .Select(
-                        g => new {g, revenue = g.Sum(p => p.Total.Revenue)})
-                    .Select(a => new {a, refunds = a.g.Sum(p => p.Refunds)})
+                        g => new {revenue = g.Sum(p => p.Total.Revenue), refunds = g.Sum(p => p.Refunds)})
                     .Select(
-                        a => a.a.revenue != 0 ? decimal.Round(a.refunds/
-                                                              a.a.revenue*
+                        a => a.revenue != 0 ? decimal.Round(a.refunds/
+                                                              a.revenue*
                                                               100, 2)
                             : 0)
                     .Cast<object>()
@@ -298,11 +287,10 @@ namespace Now.Repositories
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
                     .Select(
-                        g => new {g, revenue = g.Sum(p => p.Total.Revenue)})
-                    .Select(a => new {a, returns = a.g.Sum(p => p.Returns)})
+                        g => new {revenue = g.Sum(p => p.Total.Revenue), returns = g.Sum(p => p.Returns)})
                     .Select(
-                        a => a.a.revenue != 0 ? decimal.Round(a.returns/
-                                                              a.a.revenue*
+                        a => a.revenue != 0 ? decimal.Round(a.returns/
+                                                              a.revenue*
                                                               100, 2)
                             : 0)
                     .Cast<object>()
@@ -314,12 +302,11 @@ namespace Now.Repositories
         {
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
-                    .Select(g => new {g, revenue = g.Sum(p => p.Delivery.Revenue)})
-                    .Select(a => new {a, margin = a.g.Sum(p => p.Delivery.Revenue) - a.g.Sum(p => p.Delivery.Cogs)})
+                    .Select(g => new {revenue = g.Sum(p => p.Delivery.Revenue), margin = g.Sum(p => p.Delivery.Revenue) - g.Sum(p => p.Delivery.Cogs)})
                     .Select(
-                        a => a.a.revenue != 0 ? decimal.Round(
+                        a => a.revenue != 0 ? decimal.Round(
                             a.margin/
-                            a.a.revenue*100, 2)
+                            a.revenue*100, 2)
                             : 0)
                     .Cast<object>()
                     .ToArray()
@@ -350,14 +337,13 @@ namespace Now.Repositories
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
                     .Select(
-                        g => new {g, revenue = g.Sum(p => p.Items.Revenue)})
-                    .Select(a => new
+                        g => new
                     {
-                        a,
-                        margin = a.g.Sum(p => p.Items.Revenue) - a.g.Sum(p => p.Items.Cogs)
+                        revenue = g.Sum(p => p.Items.Revenue),
+                        margin = g.Sum(p => p.Items.Revenue) - g.Sum(p => p.Items.Cogs)
                     })
-                    .Select(a => a.a.revenue != 0 ? decimal.Round(a.margin/
-                                                                  a.a.revenue*
+                    .Select(a => a.revenue != 0 ? decimal.Round(a.margin/
+                                                                  a.revenue*
                                                                   100, 2)
                         : 0)
                     .Cast<object>()
@@ -389,14 +375,13 @@ namespace Now.Repositories
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
                     .Select(
-                        g => new {g, revenue = g.Sum(p => p.Total.Revenue)})
-                    .Select(a => new
+                        g => new
                     {
-                        a,
-                        margin = a.g.Sum(p => p.Total.Revenue) - a.g.Sum(p => p.Total.Cogs)
+                        revenue = g.Sum(p => p.Total.Revenue),
+                        margin = g.Sum(p => p.Total.Revenue) - g.Sum(p => p.Total.Cogs)
                     })
-                    .Select(a => a.a.revenue != 0 ? decimal.Round(a.margin/
-                                                                  a.a.revenue*
+                    .Select(a => a.revenue != 0 ? decimal.Round(a.margin/
+                                                                  a.revenue*
                                                                   100, 2)
                         : 0)
                     .Cast<object>()
@@ -446,11 +431,10 @@ namespace Now.Repositories
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
                     .Select(
-                        g => new {g, revenue = g.Sum(p => p.Total.Revenue)})
-                    .Select(a => new {a, refunds = a.g.Sum(p => p.RefundsUFF)})
+                        g => new {revenue = g.Sum(p => p.Total.Revenue), refunds = g.Sum(p => p.RefundsUFF)})
                     .Select(
-                        a => a.a.revenue != 0 ? decimal.Round(a.refunds/
-                                                              a.a.revenue*
+                        a => a.revenue != 0 ? decimal.Round(a.refunds/
+                                                              a.revenue*
                                                               100, 2)
                             : 0)
                     .Cast<object>()
@@ -463,11 +447,10 @@ namespace Now.Repositories
             return budgetData.IsAny()
                 ? budgetData.GroupBy(p => p.Date.Key)
                     .Select(
-                        g => new {g, revenue = g.Sum(p => p.Total.Revenue)})
-                    .Select(a => new {a, refunds = a.g.Sum(p => p.RefundsOther)})
+                        g => new {revenue = g.Sum(p => p.Total.Revenue), refunds = g.Sum(p => p.RefundsOther)})
                     .Select(
-                        a => a.a.revenue != 0 ? decimal.Round(a.refunds/
-                                                              a.a.revenue*
+                        a => a.revenue != 0 ? decimal.Round(a.refunds/
+                                                              a.revenue*
                                                               100, 2)
                             : 0)
                     .Cast<object>()
@@ -518,8 +501,8 @@ namespace Now.Repositories
             };
 
             foreach (var cn in from treeNode in node.Nodes
-                               select new {treeNode, flag = ((object[]) treeNode.Data).Any(o => (decimal) o != 0)}
-                into a where a.flag select a.treeNode)
+                               where ((object[]) treeNode.Data).Any(o => (decimal) o != 0)
+                               select treeNode)
             {
                 rNode.Nodes.Add(cn);
             }
