@@ -14,62 +14,62 @@ namespace Now.Repositories
     {
         #region Summary
 
-        internal static object[] GetSummaryDeliveryCogs(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryDeliveryCogs(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => decimal.Round(g.Sum(p => p.Delivery.Cogs), 2))
                     .Cast<object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryItemsCogs(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryItemsCogs(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Items.Cogs), 2))
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Items.Cogs), 2))
                     .Cast<object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryCogs(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryCogs(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Total.Cogs), 2))
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Total.Cogs), 2))
                     .Cast<object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryInvoices(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryInvoices(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Invoices), 2)).Cast<object>()
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Invoices), 2)).Cast<object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryBuyers(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryBuyers(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Buyers), 2)).Cast<object>()
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Buyers), 2)).Cast<object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryOrders(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryOrders(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Orders), 2)).Cast<object>()
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Orders), 2)).Cast<object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryAvgPerBuyer(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryAvgPerBuyer(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => new {revenue = g.Sum(p => p.Total.Revenue), buyers = g.Sum(p => p.Buyers)})
                     .Select(
                         a => a.buyers != 0 ? decimal.Round(a.revenue/
@@ -81,10 +81,10 @@ namespace Now.Repositories
         }
 
 
-        internal static object[] GetSummaryAvgInvoice(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryAvgInvoice(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => new {revenue = g.Sum(p => p.Total.Revenue), invoices = g.Sum(p => p.Invoices)})
                     .Select(
                         a => a.invoices != 0 ? decimal.Round(
@@ -96,10 +96,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryAvgOrders(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryAvgOrders(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => new {revenue = g.Sum(p => p.Total.Revenue), orders = g.Sum(p => p.Orders)})
                     .Select(
                         a => a.orders != 0 ? decimal.Round(
@@ -111,10 +111,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryNetMarginPercentage(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryNetMarginPercentage(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(
                         g =>
                             new
@@ -135,10 +135,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryDeliveryAvgPerBuyer(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryDeliveryAvgPerBuyer(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => new {revenue = g.Sum(p => p.Delivery.Revenue), buyers = g.Sum(p => p.Buyers)})
                     .Select(
                         a => a.buyers != 0 ? decimal.Round(a.revenue/
@@ -149,10 +149,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryDeliveryAvgInvoice(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryDeliveryAvgInvoice(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => new {revenue = g.Sum(p => p.Delivery.Revenue), invoices = g.Sum(p => p.Invoices)})
                     .Select(
                         a => a.invoices != 0 ? decimal.Round(
@@ -164,10 +164,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryDeliveryAvgOrders(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryDeliveryAvgOrders(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => new {revenue = g.Sum(p => p.Delivery.Revenue), orders = g.Sum(p => p.Orders)})
                     .Select(
                         a => a.orders != 0 ? decimal.Round(
@@ -179,10 +179,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryItemsAvgPerBuyer(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryItemsAvgPerBuyer(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => new {revenue = g.Sum(p => p.Items.Revenue), buyers = g.Sum(p => p.Buyers)})
                     .Select(
                         a => a.buyers != 0 ? decimal.Round(a.revenue/
@@ -193,10 +193,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryItemsAvgInvoice(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryItemsAvgInvoice(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => new {revenue = g.Sum(p => p.Items.Revenue), invoices = g.Sum(p => p.Invoices)})
                     .Select(
                         a => a.invoices != 0 ? decimal.Round(
@@ -208,10 +208,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryItemsAvgOrders(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryItemsAvgOrders(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => new {revenue = g.Sum(p => p.Items.Revenue), orders = g.Sum(p => p.Orders)})
                     .Select(
                         a => a.orders != 0 ? decimal.Round(
@@ -223,10 +223,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryNetMargin(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryNetMargin(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(
                         g =>
                             decimal.Round(
@@ -237,10 +237,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryNetRevenue(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryNetRevenue(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(
                         g =>
                             decimal.Round(g.Sum(p => p.Total.Revenue) - g.Sum(p => p.Refunds) - g.Sum(p => p.Returns), 2))
@@ -249,27 +249,27 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryReturns(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryReturns(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Returns), 2)).Cast<object>
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Returns), 2)).Cast<object>
                     ()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryRefunds(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryRefunds(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Refunds), 2)).Cast<object>()
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Refunds), 2)).Cast<object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryRefundsPercentage(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryRefundsPercentage(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(
                         g => new {revenue = g.Sum(p => p.Total.Revenue), refunds = g.Sum(p => p.Refunds)})
                     .Select(
@@ -282,10 +282,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryReturnsPercentage(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryReturnsPercentage(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(
                         g => new {revenue = g.Sum(p => p.Total.Revenue), returns = g.Sum(p => p.Returns)})
                     .Select(
@@ -298,10 +298,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryDeliveryMarginPercentage(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryDeliveryMarginPercentage(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => new {revenue = g.Sum(p => p.Delivery.Revenue), margin = g.Sum(p => p.Delivery.Revenue) - g.Sum(p => p.Delivery.Cogs)})
                     .Select(
                         a => a.revenue != 0 ? decimal.Round(
@@ -313,29 +313,29 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryDeliveryMargin(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryDeliveryMargin(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => decimal.Round(g.Sum(p => p.Delivery.Revenue) - g.Sum(p => p.Delivery.Cogs), 2))
                     .Cast<object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryDeliveryRevenue(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryDeliveryRevenue(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Delivery.Revenue), 2))
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Delivery.Revenue), 2))
                     .Cast<object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryItemsMarginPercentage(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryItemsMarginPercentage(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(
                         g => new
                     {
@@ -351,29 +351,29 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        private static object[] GetSummaryItemsMargin(IEnumerable<ISummaryData> budgetData)
+        private static object[] GetSummaryItemsMargin(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => decimal.Round(g.Sum(p => p.Items.Revenue) - g.Sum(p => p.Items.Cogs), 2))
                     .Cast<object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryItemsRevenue(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryItemsRevenue(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Items.Revenue), 2))
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Items.Revenue), 2))
                     .Cast<object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryMarginPercentage(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryMarginPercentage(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(
                         g => new
                     {
@@ -389,47 +389,47 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryMargin(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryMargin(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(g => decimal.Round(g.Sum(p => p.Total.Revenue) - g.Sum(p => p.Total.Cogs), 2))
                     .Cast<object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryRevenue(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryRevenue(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Total.Revenue), 2)).Cast
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.Total.Revenue), 2)).Cast
                     <object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryRefundsUFF(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryRefundsUFF(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.RefundsUFF), 2)).Cast
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.RefundsUFF), 2)).Cast
                     <object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryRefundsOther(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryRefundsOther(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.RefundsOther), 2)).Cast
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key).Select(g => decimal.Round(g.Sum(p => p.RefundsOther), 2)).Cast
                     <object>()
                     .ToArray()
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryRefundsUFFPercentage(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryRefundsUFFPercentage(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(
                         g => new {revenue = g.Sum(p => p.Total.Revenue), refunds = g.Sum(p => p.RefundsUFF)})
                     .Select(
@@ -442,10 +442,10 @@ namespace Now.Repositories
                 : GetEmptyDecimalArray(12);
         }
 
-        internal static object[] GetSummaryRefundsOtherPercentage(IEnumerable<ISummaryData> budgetData)
+        internal static object[] GetSummaryRefundsOtherPercentage(IEnumerable<ISummaryData> summaryData)
         {
-            return budgetData.IsAny()
-                ? budgetData.GroupBy(p => p.Date.Key)
+            return summaryData.IsAny()
+                ? summaryData.GroupBy(p => p.Date.Key)
                     .Select(
                         g => new {revenue = g.Sum(p => p.Total.Revenue), refunds = g.Sum(p => p.RefundsOther)})
                     .Select(
