@@ -168,15 +168,15 @@ namespace Now.Repositories.CSV
                     case FlashType.RR:
 
                         var arrRR = Math.Round(arr[0] / day * monthDays, 2);
-                        var budgetRR = Math.Round(arr[2] / day * monthDays, 2);
+                        var lastYearRR = Math.Round(arr[2] / day * monthDays, 2);
 
                         dataObj[0] = arrRR;
                         dataObj[1] = arr[1];
                         dataObj[2] = Math.Round(arrRR != 0 ? arrRR - arr[1] : 0, 2);
                         dataObj[3] = Math.Round(arr[1] != 0 && arrRR != 0 ?
                                                 (arrRR / arr[1] - 1) * 100 : 0, 2);
-                        dataObj[4] = Math.Round(budgetRR != 0 && arrRR != 0 ?
-                                                (arrRR / budgetRR - 1) * 100 : 0, 2);
+                        dataObj[4] = Math.Round(lastYearRR != 0 && arrRR != 0 ?
+                                                (arrRR / lastYearRR - 1) * 100 : 0, 2);
 
                         break;
 
@@ -375,15 +375,15 @@ namespace Now.Repositories.CSV
                     case FlashType.RR:
 
                         var arrRR = Math.Round(arr[0] / day * monthDays, 2);
-                        var budgetRR = Math.Round(arr[2] / day * monthDays, 2);
+                        var lastYearRR = Math.Round(arr[2] / day * monthDays, 2);
 
                         dataObj[0] = arrRR;
                         dataObj[1] = arr[1];
                         dataObj[2] = Math.Round(arrRR != 0 ? arrRR - arr[1] : 0, 2);
                         dataObj[3] = Math.Round(arr[1] != 0 && arrRR != 0 ?
                                                 (arrRR / arr[1] - 1) * 100 : 0, 2);
-                        dataObj[4] = Math.Round(budgetRR != 0 && arrRR != 0 ?
-                                                (arrRR / budgetRR - 1) * 100 : 0, 2);
+                        dataObj[4] = Math.Round(lastYearRR != 0 && arrRR != 0 ?
+                                                (arrRR / lastYearRR - 1) * 100 : 0, 2);
 
                         break;
 

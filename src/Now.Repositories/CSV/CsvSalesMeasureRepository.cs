@@ -180,9 +180,8 @@ namespace Now.Repositories.CSV
 
 
             List<MeasureFlashNode> nodes = new List<MeasureFlashNode>();
-            MeasureFlashNode node;
 
-            node = new MeasureFlashNode() { Title = "Week " + week.ToString("00") };
+            var node = new MeasureFlashNode() { Title = "Week " + week.ToString("00") };
             node.Labels = (new List<string>() { node.Title }).Concat(flashLabels).ToArray();
             switch (groupping)
             {
