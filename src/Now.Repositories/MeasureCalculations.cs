@@ -735,6 +735,7 @@ namespace Now.Repositories
                 case MeasureSummaryPeriods.Weekly:
                     int currentWeek = DraririxKernel.Globalization.CultureHelper.GetWeekOfYear(currentDate, null);
                     int currentYear = ISOWeek.GetYear(currentDate);
+                    int weeksInYear = ISOWeek.GetWeeksInYear(currentYear);
                     for (int i = 0; i < output.Length; i++)
                     {
                         int weekToFind = currentWeek + (i - 5);
@@ -745,9 +746,9 @@ namespace Now.Repositories
                             weekToFind = ISOWeek.GetWeeksInYear(currentYear - 1) - Math.Abs(weekToFind);
                             isLastYear = true;
                         }
-                        else if (weekToFind > ISOWeek.GetWeeksInYear(currentYear))
+                        else if (weekToFind > weeksInYear)
                         {
-                            weekToFind -= ISOWeek.GetWeeksInYear(currentYear);
+                            weekToFind -= weeksInYear;
                             isNextYear = true;
                         }
                         int yearToFind = currentYear - (isLastYear ? 1 : 0) + (isNextYear ? 1 : 0);
