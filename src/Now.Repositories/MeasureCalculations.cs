@@ -714,7 +714,7 @@ namespace Now.Repositories
             switch (period)
             {
                 case MeasureSummaryPeriods.Daily:
-                    int todayDayOfTheWeek = (int) DateTime.Today.DayOfWeek;
+                    int todayDayOfTheWeek = (int) currentDate.DayOfWeek;
                     int todayInArray = 7 + todayDayOfTheWeek;
                     if (todayInArray > 11)
                     {

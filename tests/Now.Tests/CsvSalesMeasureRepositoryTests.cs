@@ -139,7 +139,10 @@ namespace Now.Tests
 
             var days = source.CurrentTime.Select(t => new DateTime(t.Year, t.Month, t.Day)).ToList();
             Assert.Equal(Enumerable.Range(0, 12).Select(i => days[0].AddDays(i)), days);
-            Assert.Contains(tuesday, days);
+            // the date stands at 7 plus its own weekday, Tuesday at 9 and Sunday at 7, whatever day today is
+            Assert.Equal(tuesday, days[9]);
+            var sunday = _files.Monday.AddDays(6);
+            Assert.Equal(sunday.ToString("yyyy-MM-dd"), _repository.GetDataSource(MeasureSummaryPeriods.Daily, sunday, new MeasureObjectFilter()).CurrentTime[7].Key);
             Assert.Equal(300m, source.Current.Where(s => s.Date.Key == tuesday.ToString("yyyy-MM-dd")).Sum(s => s.Total.Revenue));
         }
 
