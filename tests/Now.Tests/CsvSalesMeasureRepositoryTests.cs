@@ -128,6 +128,14 @@ namespace Now.Tests
             Assert.Equal(390m, september.Sum(s => s.Total.Revenue));
             Assert.Equal(350m, source.Budget.Where(s => s.Date.Key == "2026-09").Sum(s => s.Total.Revenue));
             Assert.Equal(150m, source.LastYear.Where(s => s.Date.Key == "2025-09").Sum(s => s.Total.Revenue));
+
+            // a data source taken before a reload keeps its rows
+            _repository.LoadCurrentData(_files.Path("current.csv"));
+            _repository.LoadBudgetData(_files.Path("budget.csv"));
+            _repository.LoadLastYearData(_files.Path("lastyear.csv"));
+            Assert.Equal(390m, source.Current.Where(s => s.Date.Key == "2026-09").Sum(s => s.Total.Revenue));
+            Assert.Equal(350m, source.Budget.Where(s => s.Date.Key == "2026-09").Sum(s => s.Total.Revenue));
+            Assert.Equal(150m, source.LastYear.Where(s => s.Date.Key == "2025-09").Sum(s => s.Total.Revenue));
         }
 
         [Fact]

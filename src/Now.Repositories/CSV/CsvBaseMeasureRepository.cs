@@ -37,7 +37,7 @@ namespace Now.Repositories.CSV
         {
             lock (_lockObj)
             {
-                _importedLastYear.Clear();
+                _importedLastYear = new List<ISummaryData>();
                 var result = DataHelper.ReadCsv(fileName, null);
 
                 _importedLastYear = result.Select(GetSummaryData).ToList();
@@ -50,7 +50,7 @@ namespace Now.Repositories.CSV
         {
             lock (_lockObj)
             {
-                _importedBudget.Clear();
+                _importedBudget = new List<ISummaryData>();
                 var result = DataHelper.ReadCsv(fileName, null);
 
                 _importedBudget = result.Select(GetSummaryData).ToList();
@@ -63,7 +63,7 @@ namespace Now.Repositories.CSV
         {
             lock (_lockObj)
             {
-                _importedCurrent.Clear();
+                _importedCurrent = new List<ISummaryData>();
                 var result = DataHelper.ReadCsv(fileName, null);
 
                 _importedCurrent = result.Select(GetSummaryData).ToList();
